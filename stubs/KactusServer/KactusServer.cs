@@ -31,7 +31,7 @@ namespace KactusServer
         public static ServiceHost Iniciar(int puerto)
         {
             ServiceHost host = new ServiceHost(typeof(DataBridgeService));
-            host.AddServiceEndpoint(typeof(IDataBridgeService), new NetTcpBinding(SecurityMode.None), "net.tcp://localhost:" + puerto + "/");
+            host.AddServiceEndpoint(typeof(IDataBridgeService), new NetTcpBinding(SecurityMode.Transport), "net.tcp://localhost:" + puerto + "/");
             host.Open();
             return host;
         }

@@ -189,6 +189,10 @@ namespace KNmTeentBD.Tests
                 object owner = null;
                 kactus.AS_GetRecords("RMT", 0, out int cuantas, 0, "", ref parametros, ref owner);
                 Assert.Equal(0, cuantas);
+
+                propio.Host.Abort();
+                Assert.Equal(1, kactus.ProgramLogin(new object[] { "ana", "clave" }, out object sesion, out string error));
+                Assert.NotEmpty(error);
             }
         }
 
