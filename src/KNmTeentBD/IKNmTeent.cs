@@ -7,7 +7,7 @@ namespace KNmTeentBD
     [Guid("C0DC74E6-3421-4050-BACC-A8083EF27C10")]
     public interface IKNmTeent
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string servidor, string puerto);
 
         #region ServiceReference.IDataBridgeService
 
