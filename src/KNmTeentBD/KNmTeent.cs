@@ -82,7 +82,7 @@ namespace KNmTeentBD
                 Params = "";
             }
             object[] data;
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
             {
                 data = (object[])Params;
             }
@@ -431,8 +431,7 @@ namespace KNmTeentBD
             try
             {
                 object[] data = (object[])pDataIN;
-                int x = com.GenerarRMT(data);
-                return x;
+                return com.GenerarRMT(data);
             }
             catch (FaultException e)
             {
